@@ -302,7 +302,7 @@ namespace NationalInstruments.TestStand.PropertyLoader.Utility
                     mPreviewItems.Add(row);
                     return;
                 }
-                List<PropertyItem> properties = mSequenceFileLoader.Properties.Where(property => Names(property, row)).ToList();
+                List<PropertyItem> properties = mSequenceFileLoader.Properties.Where(property => IsNamedBy(property, row)).ToList();
                 if (properties.Count == 0)
                 {
                     throw new InvalidDataException(Error("PROPERTY_NOT_FOUND", row.AliasName ?? row.Name));
@@ -368,7 +368,7 @@ namespace NationalInstruments.TestStand.PropertyLoader.Utility
             return index < cells.Count ? cells[index] : "";
         }
 
-        private bool Names(PropertyItem property, PropertyItem row)
+        private bool IsNamedBy(PropertyItem property, PropertyItem row)
         {
             if (row.AliasName != null)
             {
