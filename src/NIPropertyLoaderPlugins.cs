@@ -42,9 +42,7 @@ namespace NationalInstruments.TestStand.PropertyLoader.ZALVENO
 
         public IEnumerator<IPropertyLoaderPlugin> GetEnumerator()
         {
-            // The cast is needed because List<T>.GetEnumerator returns a struct enumerator, which
-            // must be boxed to the interface type.
-            return (IEnumerator<IPropertyLoaderPlugin>)mPropertyLoaderPlugins.GetEnumerator();
+            return mPropertyLoaderPlugins.GetEnumerator();
         }
 
         IEnumerator IEnumerable.GetEnumerator()
