@@ -28,8 +28,7 @@ namespace NationalInstruments.TestStand.PropertyLoader.ZALVENO
 		{
             // Each plugin added here becomes a separate file format choice, so adding another
             // format means adding another entry to this list.
-            IPropertyLoaderPlugin plugin = new TXTPropertyLoaderPlugin();
-            mPropertyLoaderPlugins.Add(plugin);
+            mPropertyLoaderPlugins.Add(new TXTPropertyLoaderPlugin());
         }
 
         public int Count
